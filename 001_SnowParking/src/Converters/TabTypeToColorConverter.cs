@@ -1,0 +1,39 @@
+using System;
+using System.Globalization;
+using SnowParking.Models;
+using Xamarin.Forms;
+
+namespace SnowParking.Converters
+{
+    /// <summary>
+    /// Colours the icon of the tab this converter was built for: BrandDarkBlue when selected,
+    /// IconGray otherwise.
+    /// </summary>
+    public class TabTypeToColorConverter : IValueConverter
+    {
+        TabType _tabType;
+
+        public TabTypeToColorConverter(TabType tabType)
+        {
+            _tabType = tabType;
+        }
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var selectedTabType = (TabType)value;
+
+            // This local is named light blue but holds the BrandDarkBlue resource.
+            Color brandLightBlueColor = (Color)Xamarin.Forms.Application.Current.Resources["BrandDarkBlue"];
+            Color defaultColor = (Color)Xamarin.Forms.Application.Current.Resources["IconGray"];
+
+            Color backgroundColor = (_tabType == selectedTabType) ? brandLightBlueColor : defaultColor;
+
+            return backgroundColor;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return new System.NotImplementedException();
+        }
+    }
+}
