@@ -22,7 +22,7 @@ namespace SnowParking.Helpers
         /// <summary>
         /// Sends the exception to App Center Crashes as a handled error with context properties.
         /// </summary>
-        public static void LogError(Exception exception, string optionalMessage = "",
+        public static void LogError(this Exception exception, string optionalMessage = "",
             Dictionary<string, string> optionalParameters = null)
         {
             // Source and TargetSite are read without null checks, so the exception must carry

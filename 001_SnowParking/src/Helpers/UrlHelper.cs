@@ -49,7 +49,11 @@ namespace SnowParking.Helpers
 
         #region Public Properties
 
-        public static string SnowStatusUrl => SnowStatusUrlProd;
+        /// <summary>
+        /// The SNOW_STATUS_URL setting points the app at another notices server; without it the
+        /// production URL is read.
+        /// </summary>
+        public static string SnowStatusUrl => Environment.GetEnvironmentVariable("SNOW_STATUS_URL") ?? SnowStatusUrlProd;
 
         /// <summary>
         /// Resolved from App.AppContainer on first use and cached after that.

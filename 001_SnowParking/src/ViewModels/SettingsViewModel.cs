@@ -206,6 +206,10 @@ namespace SnowParking.ViewModels
 
         private void SubscribeToMessages()
         {
+            _messagePubSubService.Subscribe<PushNotificationTokenReceivedMessage>(this, message =>
+            {
+                _formsService.OnMainThread(() => PushToken = message.Token);
+            });
         }
 
         private void UpdateBoolProperties()

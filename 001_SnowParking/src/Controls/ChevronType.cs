@@ -1,0 +1,9 @@
+namespace SnowParking.Controls
+{
+    public enum ChevronType
+    {
+        Blue,
+        DarkGray,
+        Gray
+    }
+}

@@ -1,0 +1,9 @@
+namespace SnowParking.Models
+{
+    public enum AppLifeCycleType
+    {
+        OnStart,
+        OnSleep,
+        OnResume
+    }
+}

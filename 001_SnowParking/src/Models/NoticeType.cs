@@ -1,0 +1,7 @@
+namespace SnowParking.Models
+{
+    public enum NoticeType
+    {
+        Notice
+    }
+}
