@@ -31,8 +31,8 @@ namespace SnowParking.Services
 
         #region Methods
         /// <summary>
-        /// Returns null on a non-success status, null when deserializing fails, and an empty list
-        /// when the request throws, including on the 20 second timeout.
+        /// Returns null on a non-success status, when deserializing fails, and when the request
+        /// throws, including on the 20 second timeout: each is a failed read.
         /// </summary>
         public async Task<List<Notice>> GetNotices(string uri)
         {
@@ -70,6 +70,7 @@ namespace SnowParking.Services
             catch (Exception ex)
             {
                 LogHelper.LogError(ex);
+                results = null;
             }
 
             return results;
