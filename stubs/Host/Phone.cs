@@ -114,6 +114,9 @@ namespace SnowParking.Host
                     case Button button when button.IsEnabled && Name(button) != null:
                         text.AppendLine($"[button {Name(button)}]");
                         break;
+                    case Image image when image.Source is FileImageSource file:
+                        text.AppendLine($"[image {System.IO.Path.GetFileNameWithoutExtension(file.File)}]");
+                        break;
                     case Switch toggle:
                         text.AppendLine($"[switch {toggle.StyleId}: {(toggle.IsToggled ? "on" : "off")}]");
                         break;

@@ -32,7 +32,7 @@ namespace SnowParking.Tests
 
             var screen = phone.Run("screen", "tap snowStatusButton", "screen", "tap Day two link", "tap IconCloseX", "screen");
 
-            var banner = screen.Split("[button snowStatusButton]")[0].Trim().Split('\n').Last();
+            var banner = screen.Split("[image IconSnowEmergencySm]")[1].Trim().Split('\n')[0];
             Assert.Equal("Day two", banner);
             Assert.Contains("Day two text", screen);
             Assert.Contains("Last updated ", screen);
