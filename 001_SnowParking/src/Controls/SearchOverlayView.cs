@@ -57,6 +57,7 @@ namespace SnowParking.Controls
         private Command closeCommand;
 
         private Command searchResultSelectedCommand;
+        private ObservableCollection<SuggestResult> searchResults;
         private string title;
 
         //Constructeur SearchOverlayView
@@ -86,7 +87,11 @@ namespace SnowParking.Controls
 
         #region Results Collection with SearchResultViewCell Layout
 
-        public ObservableCollection<SuggestResult> SearchResults { get; private set; }
+        public ObservableCollection<SuggestResult> SearchResults
+        {
+            get => searchResults;
+            private set => SetProperty(ref searchResults, value);
+        }
 
         #endregion
 
