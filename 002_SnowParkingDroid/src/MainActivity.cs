@@ -77,6 +77,10 @@ namespace SnowParking.Droid
 
         void InitPushNotifications()
         {
+            // The flag starts from the stored preference, so the first change from the settings
+            // switch after a launch is compared with what is really registered.
+            _isPushEnabled = Xamarin.Essentials.Preferences.Get(SettingsHelper.IsPushEnabled, false);
+
             if (Xamarin.Essentials.Preferences.Get(SettingsHelper.IsPushEnabled, false))
             {
                 FirebaseApp.InitializeApp(this.ApplicationContext);
@@ -353,9 +357,8 @@ namespace SnowParking.Droid
 
         void UpdatePushSubscription(bool isEnabled)
         {
-            // Compares against the in-memory flag, which starts false on every launch and is not
-            // read from preferences. A disable message arriving before any enable is therefore
-            // ignored.
+            // Compares against the in-memory flag, which starts from the stored preference at
+            // launch, so a message that repeats the current state is ignored.
             if (_isPushEnabled == isEnabled)
             {
                 return;

@@ -104,26 +104,5 @@ namespace SnowParking.Tests
             Assert.Equal(Color.Yellow, Colour(SnowEmergencyStatusType.NoEmergency, TabType.Map));
             Assert.Equal(Color.Blue, Colour(TabType.Map, null));
         }
-
-        private sealed class RecordingBus : IMessagePubSubService
-        {
-            public List<TabType> Tabs { get; } = new List<TabType>();
-
-            public void SendChangeTabMessage(TabType activeTab) => Tabs.Add(activeTab);
-
-            public void Subscribe<T>(object subscriber, Action<T> handler) where T : MessageBase { }
-
-            public void SendAppLifeCycleMessage(AppLifeCycleType appLifeCycleType) { }
-
-            public void SendGoToDeviceSettingsMessage() { }
-
-            public void SendPushNotificationReceivedMessage(PushNotificationReceivedMessage message) { }
-
-            public void SendPushNotificationSubscriptionMessage(PushNotificationSubscriptionMessage message) { }
-
-            public void SendPushNotificationTokenReceivedMessage(PushNotificationTokenReceivedMessage message) { }
-
-            public void SendSnowStatusUpdatedMessage(SnowStatusUpdatedMessage message) { }
-        }
     }
 }

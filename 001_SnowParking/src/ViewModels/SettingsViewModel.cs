@@ -223,6 +223,11 @@ namespace SnowParking.ViewModels
             ShouldStartOnMap = Preferences.Get(SettingsHelper.ShouldAppStartOnMapTab, false);
 
             OnPropertyChanged(nameof(ShouldStartOnMap));
+
+            // The field is set directly, so showing the stored value sends no subscription message.
+            isPushEnabled = Preferences.Get(SettingsHelper.IsPushEnabled, false);
+
+            OnPropertyChanged(nameof(IsPushEnabled));
         }
         #endregion
     }

@@ -78,6 +78,14 @@ namespace SnowParking.Views
             vm.SetStartOnMapCommand.Execute(isToggled);
         }
 
+        private void PushAlertsSwitch_Toggled(object sender, ToggledEventArgs e)
+        {
+            bool isToggled = (sender as Switch).IsToggled;
+
+            SettingsViewModel vm = BindingContext as SettingsViewModel;
+            vm.SetIsPushEnabledCommand.Execute(isToggled);
+        }
+
         private void ShouldCallBrokenJsonSwitch_Toggled(object sender, ToggledEventArgs e)
         {
             bool isToggled = (sender as Switch).IsToggled;
