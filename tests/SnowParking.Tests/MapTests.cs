@@ -24,9 +24,8 @@ namespace SnowParking.Tests
         [Fact]
         public void TodaysDayIsPreselectedAndATapShowsOrClearsADaysLayer()
         {
-            using var server = new NoticesServer { Json = DayTwoNotices() };
             using var phone = new PhoneRun();
-            phone.Settings["SNOW_STATUS_URL"] = server.Url;
+            phone.Server.Json = DayTwoNotices();
 
             var screens = phone.Run("tap Map", "screen", "tap Day 3", "screen", "tap Day 3", "screen").Split("[image TabBarIconSettings]");
 
@@ -41,9 +40,8 @@ namespace SnowParking.Tests
         [Fact]
         public void TheInfoButtonShowsTheDaysParkingRulesUntilClosed()
         {
-            using var server = new NoticesServer { Json = DayTwoNotices() };
             using var phone = new PhoneRun();
-            phone.Settings["SNOW_STATUS_URL"] = server.Url;
+            phone.Server.Json = DayTwoNotices();
 
             var screens = phone.Run("tap Map", "tap infoButton", "screen", "tap IconCloseX", "screen").Split("[image TabBarIconSettings]");
 
@@ -54,9 +52,7 @@ namespace SnowParking.Tests
         [Fact]
         public void ASearchedAddressGetsAPinWhoseCalloutShowsTheAddress()
         {
-            using var server = new NoticesServer();
             using var phone = new PhoneRun();
-            phone.Settings["SNOW_STATUS_URL"] = server.Url;
 
             var screens = phone.Run("tap Map", "tap searchButton", "type lake", "screen", "tap 350 Lake St", "tap MyMapView", "screen").Split("[image TabBarIconSettings]");
 
@@ -68,12 +64,9 @@ namespace SnowParking.Tests
         [Fact]
         public void LocateMeWarnsOutsideTheCityAndOffersTheSettingsWithoutPermission()
         {
-            using var server = new NoticesServer();
             using var outside = new PhoneRun();
-            outside.Settings["SNOW_STATUS_URL"] = server.Url;
             outside.Settings["DEVICE_LOCATION"] = "46.78,-92.1";
             using var denied = new PhoneRun();
-            denied.Settings["SNOW_STATUS_URL"] = server.Url;
             denied.Settings["LOCATION_PERMISSION"] = "Denied";
 
             Assert.Contains("[toast] Your location is not in Brivaro.", outside.Run("tap Map", "tap locateMeButton"));

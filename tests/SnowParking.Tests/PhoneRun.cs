@@ -8,7 +8,8 @@ namespace SnowParking.Tests
 {
     /// <summary>
     /// Starts the app as the README does, in its own process on the phone's stand-in, with its own
-    /// preferences file and the given settings, types the lines and returns what the phone printed.
+    /// preferences file, its own notices server and the given settings, types the lines and returns
+    /// what the phone printed.
     /// </summary>
     public sealed class PhoneRun : IDisposable
     {
@@ -16,7 +17,10 @@ namespace SnowParking.Tests
         {
             PreferencesFile = Path.Combine(Path.GetTempPath(), $"snowparking-{Guid.NewGuid():N}.tsv");
             Settings["ESSENTIALS_PREFERENCES"] = PreferencesFile;
+            Settings["SNOW_STATUS_URL"] = Server.Url;
         }
+
+        public NoticesServer Server { get; } = new NoticesServer();
 
         public string PreferencesFile { get; }
 
@@ -46,6 +50,10 @@ namespace SnowParking.Tests
             }
         }
 
-        public void Dispose() => File.Delete(PreferencesFile);
+        public void Dispose()
+        {
+            Server.Dispose();
+            File.Delete(PreferencesFile);
+        }
     }
 }

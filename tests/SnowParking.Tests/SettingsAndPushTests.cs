@@ -16,9 +16,7 @@ namespace SnowParking.Tests
         [Fact]
         public void StartOnMapIsSavedAndUsedAtTheNextStart()
         {
-            using var server = new NoticesServer();
             using var phone = new PhoneRun();
-            phone.Settings["SNOW_STATUS_URL"] = server.Url;
 
             var settings = phone.Run("tap Settings", "toggle startOnMapSwitch", "screen");
             var next = phone.Run("screen");
@@ -51,9 +49,7 @@ namespace SnowParking.Tests
         [Fact]
         public void AReceivedPushShowsTheOverlayPostsANotificationAndFetchesAgain()
         {
-            using var server = new NoticesServer();
             using var phone = new PhoneRun();
-            phone.Settings["SNOW_STATUS_URL"] = server.Url;
 
             var output = phone.Run("tap Settings", "screen", "push Snow emergency|Day 1 starts at 9 pm", "screen", "tap IconCloseX", "screen");
             var screens = output.Split("[image CityLogo]");
@@ -62,15 +58,13 @@ namespace SnowParking.Tests
             Assert.Contains("[notification] Snow emergency: Day 1 starts at 9 pm", output);
             Assert.Contains("Snow emergency\nDay 1 starts at 9 pm\n[button IconCloseX]", screens[2]);
             Assert.DoesNotContain("Day 1 starts at 9 pm", screens[3]);
-            Assert.Equal(2, server.Requests);
+            Assert.Equal(2, phone.Server.Requests);
         }
 
         [Fact]
         public void SwitchingPushOffUnregistersAndIgnoresPushesUntilItIsBackOn()
         {
-            using var server = new NoticesServer();
             using var phone = new PhoneRun();
-            phone.Settings["SNOW_STATUS_URL"] = server.Url;
 
             var output = phone.Run("tap Settings", "toggle pushAlertsSwitch", "push Ignored|Not shown", "screen", "toggle pushAlertsSwitch", "screen");
             var screens = output.Split("[image CityLogo]");
@@ -80,7 +74,7 @@ namespace SnowParking.Tests
             Assert.Contains("[switch pushAlertsSwitch: off]", screens[1]);
             Assert.Contains("Token: ", screens[2]);
             Assert.Contains("[switch pushAlertsSwitch: on]", screens[2]);
-            Assert.Equal(1, server.Requests);
+            Assert.Equal(1, phone.Server.Requests);
         }
 
         [Fact]

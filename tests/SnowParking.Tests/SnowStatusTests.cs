@@ -20,15 +20,13 @@ namespace SnowParking.Tests
         [Fact]
         public void ServedNoticesGiveTheStageTheBannerAndTheStoredStatus()
         {
-            using var server = new NoticesServer();
             using var phone = new PhoneRun();
-            server.Json = NoticesServer.Notices(
+            phone.Server.Json = NoticesServer.Notices(
                 NoticesServer.Notice("Declared", -30, -20),
                 NoticesServer.Notice("Day one", -20, -8),
                 NoticesServer.Notice("Day two", -8, 4),
                 NoticesServer.Notice("Day two done", 4, 8),
                 NoticesServer.Notice("Day three", 8, 20));
-            phone.Settings["SNOW_STATUS_URL"] = server.Url;
 
             var screen = phone.Run("screen", "tap snowStatusButton", "screen", "tap Day two link", "tap IconCloseX", "screen");
 
@@ -45,9 +43,8 @@ namespace SnowParking.Tests
         [Fact]
         public void AFailedReadShowsTheUnknownStatusWithTheCallButton()
         {
-            using var server = new NoticesServer { StatusCode = 404 };
             using var phone = new PhoneRun();
-            phone.Settings["SNOW_STATUS_URL"] = server.Url;
+            phone.Server.StatusCode = 404;
 
             var screen = phone.Run("tap snowStatusButton", "screen", "tap Call Us", "tap Twitter");
 
@@ -60,15 +57,12 @@ namespace SnowParking.Tests
         [Fact]
         public void SleepStopsThePollAndResumeFetchesAtOnce()
         {
-            using var server = new NoticesServer();
             using var phone = new PhoneRun();
-            phone.Settings["SNOW_STATUS_URL"] = server.Url;
-            server.Json = NoticesServer.Notices();
 
             var screen = phone.Run("sleep", "sleep", "resume", "screen");
 
             // Start and resume fetch; sleep, twice, fetches nothing.
-            Assert.Equal(2, server.Requests);
+            Assert.Equal(2, phone.Server.Requests);
             Assert.Contains("No snow emergency is in effect.", screen);
         }
 

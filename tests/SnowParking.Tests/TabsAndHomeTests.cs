@@ -19,9 +19,7 @@ namespace SnowParking.Tests
         [Fact]
         public void TheTabBarShowsOneTabAndHidesTheNavBarOnMap()
         {
-            using var server = new NoticesServer();
             using var phone = new PhoneRun();
-            phone.Settings["SNOW_STATUS_URL"] = server.Url;
 
             var screens = phone.Run("tap Map", "screen", "tap Settings", "screen", "tap Home", "screen").Split("[image TabBarIconSettings");
 
@@ -38,9 +36,7 @@ namespace SnowParking.Tests
         [Fact]
         public void TheHomeTabsLinksOpenTheBrowserTheDialerAndTheMap()
         {
-            using var server = new NoticesServer();
             using var phone = new PhoneRun();
-            phone.Settings["SNOW_STATUS_URL"] = server.Url;
 
             var output = phone.Run("tap Parking Rules", "tap alertsButton", "tap Impound Lot", "tap Sidewalk Shoveling", "tap Report an Issue",
                 "tap Español", "tap Hmoob", "tap Somaaliga", "tap Oromo", "tap Tiếng Việt", "tap Call Hotline", "tap Call 311",

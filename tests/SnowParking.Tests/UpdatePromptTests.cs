@@ -11,9 +11,7 @@ namespace SnowParking.Tests
         [Fact]
         public void ANewerStoreVersionBringsUpThePromptWhoseButtonOpensTheStore()
         {
-            using var server = new NoticesServer();
             using var phone = new PhoneRun();
-            phone.Settings["SNOW_STATUS_URL"] = server.Url;
             phone.Settings["STORE_VERSION"] = "6.0.0";
 
             var output = phone.Run("screen", "tap Go to the App Store");
