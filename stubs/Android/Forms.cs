@@ -19,8 +19,6 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
         public static void SetFlags(params string[] flags)
         {
             Device.SetFlags(flags);
@@ -35,7 +33,6 @@ namespace Xamarin.Forms
             Device.SetIdiom(TargetIdiom.Phone);
             Device.Info = new AndroidDeviceInfo();
             DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
-            IsInitialized = true;
         }
 
         private sealed class AndroidDeviceInfo : DeviceInfo

@@ -79,8 +79,6 @@ namespace Esri.ArcGISRuntime.Xamarin.Forms
         /// </summary>
         public CalloutDefinition Callout { get; private set; }
 
-        public MapPoint CalloutLocation { get; private set; }
-
         /// <summary>
         /// An envelope fills the viewport; a point keeps the scale and moves the centre there.
         /// </summary>
@@ -107,7 +105,7 @@ namespace Esri.ArcGISRuntime.Xamarin.Forms
                 center.X + resolution * ViewportWidth / 2, center.Y + resolution * ViewportHeight / 2, center.SpatialReference));
         }
 
-        public MapPoint ScreenToLocation(Point screenPoint)
+        private MapPoint ScreenToLocation(Point screenPoint)
         {
             if (center == null) return null;
             return new MapPoint(
@@ -116,7 +114,7 @@ namespace Esri.ArcGISRuntime.Xamarin.Forms
                 center.SpatialReference);
         }
 
-        public Point LocationToScreen(MapPoint location)
+        private Point LocationToScreen(MapPoint location)
         {
             return new Point(
                 ViewportWidth / 2 + (location.X - center.X) / resolution,
@@ -155,13 +153,11 @@ namespace Esri.ArcGISRuntime.Xamarin.Forms
 
         public void ShowCalloutAt(MapPoint location, CalloutDefinition definition)
         {
-            CalloutLocation = location;
             Callout = definition;
         }
 
         public void DismissCallout()
         {
-            CalloutLocation = null;
             Callout = null;
         }
 
