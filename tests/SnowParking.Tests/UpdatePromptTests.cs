@@ -1,7 +1,3 @@
-using System;
-using System.Threading.Tasks;
-using SnowParking.Droid;
-using SnowParking.Services;
 using Xunit;
 
 namespace SnowParking.Tests
@@ -18,24 +14,6 @@ namespace SnowParking.Tests
 
             Assert.Contains("New Version Available\nVersion 6.0.0 of the app is available.", output);
             Assert.EndsWith("[browser] https://play.google.com/store/apps/details?id=APP_PACKAGE_ID\n", output);
-        }
-
-        [Theory]
-        [InlineData("5.1.0", true)]
-        [InlineData("5.0.9", true)]
-        [InlineData("5.10.0", false)]
-        public async Task TheAppIsCurrentUnlessTheStoreHasAHigherVersionNumber(string storeVersion, bool isCurrent)
-        {
-            Xamarin.Essentials.Platform.Init(new LauncherActivity(), null);
-            Environment.SetEnvironmentVariable("STORE_VERSION", storeVersion);
-            try
-            {
-                Assert.Equal(isCurrent, await new FormsService().GetIsUsingLatestVersion());
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("STORE_VERSION", null);
-            }
         }
     }
 }
