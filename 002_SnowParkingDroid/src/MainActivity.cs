@@ -81,7 +81,7 @@ namespace SnowParking.Droid
             // switch after a launch is compared with what is really registered.
             _isPushEnabled = Xamarin.Essentials.Preferences.Get(SettingsHelper.IsPushEnabled, false);
 
-            if (Xamarin.Essentials.Preferences.Get(SettingsHelper.IsPushEnabled, false))
+            if (_isPushEnabled)
             {
                 FirebaseApp.InitializeApp(this.ApplicationContext);
                 FirebaseMessaging.Instance.AutoInitEnabled = true;
