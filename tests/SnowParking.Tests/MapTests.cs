@@ -43,10 +43,12 @@ namespace SnowParking.Tests
             using var phone = new PhoneRun();
             phone.Server.Json = DayTwoNotices();
 
-            var screens = phone.Run("tap Map", "tap infoButton", "screen", "tap IconCloseX", "screen").Split("[image TabBarIconSettings]");
+            var screens = phone.Run("tap Map", "tap infoButton", "screen", "tap IconCloseX", "screen", "tap Day 3", "tap infoButton", "tap Home", "tap Map", "screen").Split("[image TabBarIconSettings]");
 
             Assert.Contains("Day 2 Parking Rules\n8 am to 8 pm\n[image Day2]", screens[0]);
             Assert.DoesNotContain("Parking Rules\n", screens[1]);
+            // Coming back to the map selects today again, and the open overlay follows.
+            Assert.Contains("Day 2 Parking Rules\n8 am to 8 pm\n[image Day2]", screens[2]);
         }
 
         [Fact]
@@ -71,7 +73,7 @@ namespace SnowParking.Tests
 
             Assert.Contains("[toast] Your location is not in Brivaro.", outside.Run("tap Map", "tap locateMeButton"));
             var output = denied.Run("tap Map", "tap locateMeButton", "ok");
-            Assert.Contains("[confirm] Error: Location services are not enabled", output);
+            Assert.Contains("[permission] LocationWhenInUse: Denied\n[confirm] Error: Location services are not enabled", output);
             Assert.EndsWith("[settings] opened\n", output);
         }
 

@@ -171,10 +171,11 @@ namespace SnowParking.Controls
 
         private void Listview_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            // Throws if no SearchResultSelectedCommand is bound. Clearing the selection raises
-            // ItemSelected again with a null SelectedItem, which is passed to the command a second
-            // time. Clearing also lets the same row be picked twice in a row.
-            SearchResultSelectedCommand.Execute(e.SelectedItem);
+            // Clearing the selection raises ItemSelected again with a null SelectedItem, which is
+            // ignored. Clearing also lets the same row be picked twice in a row.
+            if (e.SelectedItem == null) return;
+
+            SearchResultSelectedCommand?.Execute(e.SelectedItem);
             ((ListView)sender).SelectedItem = null;
         }
 

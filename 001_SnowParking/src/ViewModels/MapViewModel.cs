@@ -101,7 +101,13 @@ namespace SnowParking.ViewModels
         public int CurrentSegment
         {
             get { return currentSegment; }
-            set { SetProperty(ref currentSegment, value); }
+            set
+            {
+                SetProperty(ref currentSegment, value);
+                // Keeps an open overlay describing the selected day.
+                SetHoursText();
+                SetTitleText();
+            }
         }
 
         public Command DisplayAlertLocationNotInZalrerenCommand { get; private set; }

@@ -52,7 +52,7 @@ namespace SnowParking.Views
             var vm = (MapViewModel)BindingContext;
             segmentControl.SelectedSegment = vm.CurrentSegment;
 
-            if (!isMapInitialized)
+            if (MyMapView.Map == null)
             {
                 InitializeBaseMapLayersAndLocation();
             }
@@ -99,10 +99,10 @@ namespace SnowParking.Views
 
         private void InitializeBaseMapLayersAndLocation()
         {
-            if (isMapInitialized) return;
+            if (isMapInitialized || _map != null) return;
             // This is not awaited, so the constructor and OnAppearing return before the map
-            // exists. The isMapInitialized guard does not stop a second call from building a new
-            // map while the first is still pending.
+            // exists. _map is set before the first await, so a second call while the first is
+            // still pending builds no second map; a failed build clears it for the next call.
             MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 try
@@ -127,10 +127,9 @@ namespace SnowParking.Views
 
                     _map.InitialViewpoint = new Viewpoint(initialLocation);
 
-                    // ConfigureAwait(false) lets the code after this await run off the main
-                    // thread. The MyMapView.Map assignment, the layer switch and the event
-                    // subscription that follow then depend on the dispatcher not being needed.
-                    await _mapService.InitializeGeocoder().ConfigureAwait(false);
+                    // The code after this await stays on the main thread, where the MyMapView.Map
+                    // assignment, the layer switch and the event subscription must run.
+                    await _mapService.InitializeGeocoder();
 
                     MyMapView.Map = _map;
 
@@ -146,6 +145,7 @@ namespace SnowParking.Views
                 }
                 catch (Exception ex)
                 {
+                    _map = null;
                     LogHelper.LogError(ex);
                 }
             });
@@ -162,6 +162,7 @@ namespace SnowParking.Views
                 {
                     // The tap handler is attached only when permission is granted. Without
                     // location permission, tapping the pin never shows an address.
+                    MyMapView.GeoViewTapped -= MyMapView_GeoViewTapped;
                     MyMapView.GeoViewTapped += MyMapView_GeoViewTapped;
                     MyMapView.LocationDisplay.IsEnabled = true;
                     await MyMapView.LocationDisplay.DataSource.StartAsync();
@@ -188,7 +189,7 @@ namespace SnowParking.Views
             }
 
             // The flag is copied only at the end, so a denied permission (early return) leaves
-            // isMapInitialized false. The next OnAppearing then runs initialization again.
+            // isMapInitialized false.
             isMapInitialized = _isMapInitialized;
         }
 
@@ -275,9 +276,9 @@ namespace SnowParking.Views
             Device.BeginInvokeOnMainThread(async () =>
             {
                 var locationServicesPermissionStatus = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
-                // Only an undetermined status triggers a prompt. A previously denied status goes
-                // straight to the not-enabled message without asking again.
-                if (locationServicesPermissionStatus == PermissionStatus.Unknown)
+                // Any status other than granted asks again, since a platform may report a
+                // permission it never asked for as denied.
+                if (locationServicesPermissionStatus != PermissionStatus.Granted)
                 {
                     locationServicesPermissionStatus = await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
                 }
@@ -341,7 +342,7 @@ namespace SnowParking.Views
                 string imagePath = "SnowParking.Resources.MapPinStarBlue.png";
 
                 // Get the stream of the image resource
-                Stream resourceStream = currentAssembly.GetManifestResourceStream(imagePath);
+                using Stream resourceStream = currentAssembly.GetManifestResourceStream(imagePath);
 
                 // Convert stream to pinSymbol
                 pinSymbol = await PictureMarkerSymbol.CreateAsync(resourceStream);
