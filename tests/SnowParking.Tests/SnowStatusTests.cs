@@ -38,6 +38,11 @@ namespace SnowParking.Tests
             Assert.Single(screen.Split("[button IconCloseX]").Skip(1));
             Environment.SetEnvironmentVariable("ESSENTIALS_PREFERENCES", phone.PreferencesFile);
             Assert.Equal("SnowEmergencyDay2", Preferences.Get(SettingsHelper.SnowStatus, null));
+
+            // A single notice that is not yet active is parking restrictions, and is shown.
+            using var restrictions = new PhoneRun();
+            restrictions.Server.Json = NoticesServer.Notices(NoticesServer.Notice("Restrictions", 10, 20));
+            Assert.Contains("Restrictions\nRestrictions text", restrictions.Run("tap snowStatusButton", "screen"));
         }
 
         [Fact]
@@ -63,7 +68,7 @@ namespace SnowParking.Tests
 
             // Start and resume fetch; sleep, twice, fetches nothing.
             Assert.Equal(2, phone.Server.Requests);
-            Assert.Contains("No snow emergency is in effect.", screen);
+            Assert.Contains("[image IconNoSnowEmergencySm]\nNo Snow Emergency\n", screen);
         }
 
         public static IEnumerable<object[]> Stages()

@@ -495,7 +495,7 @@ namespace SnowParking.PageModels
 
             if (this.GetHasSnowStatusIntervalBeenMet())
             {
-                Preferences.Set(SettingsHelper.LastUpdatedSnowStatus, DateTime.Now.ToString(DateTimeFormat));
+                Preferences.Set(SettingsHelper.LastUpdatedSnowStatus, DateTime.Now.ToString(DateTimeFormat, new CultureInfo("en-US")));
 
                 return true;
             }
@@ -679,9 +679,9 @@ namespace SnowParking.PageModels
                 return;
             }
 
-            // Not null here: a stage other than NoEmergency and Unknown only comes from a list
-            // with an active notice.
-            var defaultNotice = this.Notices.Where(n => n.IsActive).FirstOrDefault();
+            // A single notice gives parking restrictions whether or not it is active, so with no
+            // active notice the first one is shown.
+            var defaultNotice = this.Notices.Where(n => n.IsActive).FirstOrDefault() ?? this.Notices.First();
 
             this.FullScreenButtonText = defaultNotice.LinkText;
             this.FullScreenButtonUrl = defaultNotice.LinkUrl;
@@ -695,7 +695,7 @@ namespace SnowParking.PageModels
             this.FullScreenDateTime = DateTime.Now;
             this.FullScreenDescription = AppResources.SnowStatusViewDefaultNoSnowEmergencyDescription;
             this.FullScreenTitle = AppResources.SnowStatusViewDefaultNoSnowEmergencyTitle;
-            this.SnowStatusViewTitle = AppResources.SnowStatusViewDefaultNoSnowEmergencyDescription;
+            this.SnowStatusViewTitle = AppResources.SnowStatusViewDefaultNoSnowEmergencyTitle;
             this.FullScreenButtonText = AppResources.SnowStatusViewDefaultNoSnowEmergencyButtonText;
             this.FullScreenButtonUrl = UrlHelper.GeneralInfoParkingRules;
         }
