@@ -25,8 +25,6 @@ namespace Acr.UserDialogs
         public string OkText { get; set; }
 
         public string CancelText { get; set; }
-
-        public Action<bool> OnAction { get; set; }
     }
 
     public enum ToastPosition
@@ -112,9 +110,7 @@ namespace Acr.UserDialogs
             replaced?.TrySetResult(false);
 
             Console.WriteLine($"[confirm] {config.Title}: {config.Message} [ok: {config.OkText} | cancel: {config.CancelText}]");
-            var result = await confirm.Task;
-            config.OnAction?.Invoke(result);
-            return result;
+            return await confirm.Task;
         }
 
         public IDisposable Toast(ToastConfig config)

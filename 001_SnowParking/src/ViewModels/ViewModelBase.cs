@@ -46,11 +46,13 @@ namespace SnowParking.ViewModels
                 Title = title,
                 Message = message,
                 OkText = okButtonText,
-                CancelText = cancelButtonText,
-                OnAction = action
+                CancelText = cancelButtonText
             };
 
+            // The awaitable confirm refuses a config with OnAction set, so the callback is given
+            // the answer here.
             var result = await UserDialogs.Instance.ConfirmAsync(config);
+            action?.Invoke(result);
             return result;
         }
 
