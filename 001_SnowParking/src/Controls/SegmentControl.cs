@@ -60,6 +60,8 @@ namespace SnowParking.Controls
                 if (selectedSegment != value)
                 {
                     selectedSegment = value;
+                    // Writes the bindable value too, so a TwoWay binding carries user taps back.
+                    SetValue(SelectedSegmentProperty, value);
                     OnPropertyChanged(nameof(SelectedSegment));
                     // The slide runs on the main thread because TranslateTo animates a view.
                     XamarinForm.Device.BeginInvokeOnMainThread(async () => await AnimateToCurrentSegment());
@@ -68,9 +70,9 @@ namespace SnowParking.Controls
         }
 
         /// <summary>
-        /// Setting this bindable property writes the plain SelectedSegment property, but that
-        /// property never writes back to the bindable value, so the TwoWay default does not carry
-        /// user taps back to the binding source.
+        /// Setting this bindable property writes the plain SelectedSegment property, which writes
+        /// back to the bindable value, so the TwoWay default carries user taps to the binding
+        /// source.
         /// </summary>
         public static BindableProperty SelectedSegmentProperty = BindableProperty.Create(
             nameof(SelectedSegment),

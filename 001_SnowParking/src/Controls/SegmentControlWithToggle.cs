@@ -281,7 +281,7 @@ namespace SnowParking.Controls
 
         private void UpdateLayout()
         {
-            if (SegmentsList.Count == 0)
+            if (SegmentsList.NullOrEmpty())
                 return;
 
             if (Content == null)

@@ -79,7 +79,8 @@ namespace SnowParking.Services
             if (shouldCreateViewModel)
             {
                 // Do the same thing with the view model
-                var viewModel = CreateViewModel(type);
+                var viewModel = CreateViewModelFromPageType(type);
+                view.BindingContext = viewModel;
             }
 
             return view;

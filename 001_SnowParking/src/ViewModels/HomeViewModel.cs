@@ -26,6 +26,7 @@ namespace SnowParking.ViewModels
             // The tab switch is published as a message on the main thread rather than set here, so
             // whatever owns the tabs makes the change.
             GoToMapCommand = new Command(() => Device.BeginInvokeOnMainThread(() => _messagePubSubService.SendChangeTabMessage(TabType.Map)));
+            HideFullScreenSnowStatusCommand = new Command(() => Device.BeginInvokeOnMainThread(() => IsSnowStatusFullScreen = false));
             ShowFullScreenSnowStatusCommand = new Command(() => Device.BeginInvokeOnMainThread(() => IsSnowStatusFullScreen = true));
         }
         #endregion
