@@ -2,6 +2,7 @@ namespace SnowParking.Helpers
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using Extensions;
     using Microsoft.AppCenter.Analytics;
     using Microsoft.AppCenter.Crashes;
@@ -39,7 +40,7 @@ namespace SnowParking.Helpers
             errorAttachment.Add("Class", classException);
             errorAttachment.Add("Method", methodException);
             errorAttachment.Add("OptionalMessage", optionalMessage);
-            errorAttachment.Add("OptionalParameters", optionalParameters.ToString());
+            errorAttachment.Add("OptionalParameters", string.Join(", ", optionalParameters.Select(p => p.Key + ": " + p.Value)));
             errorAttachment.Add("StackTrace", exception.StackTrace);
 
             Crashes.TrackError(exception, errorAttachment);

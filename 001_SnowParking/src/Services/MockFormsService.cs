@@ -63,7 +63,7 @@ namespace SnowParking.Services
                     catch (Exception exception)
                     {
                         tsc.TrySetException(exception);
-                        tsc.SetResult(false);
+                        tsc.TrySetResult(false);
                     }
                 })
             .ConfigureAwait(false);

@@ -65,9 +65,9 @@ namespace SnowParking.Views
 
         private void SetVersionText()
         {
-            // Only the installed AppInfo.VersionString is shown, even when
-            // AppVersionLatestAvailable triggers a refresh.
-            versionLabel.Text = $"{AppResources.AppBuild} {AppInfo.VersionString}";
+            // The installed AppInfo.VersionString and the store's latest version, which stays
+            // blank until it arrives.
+            versionLabel.Text = $"{AppResources.AppBuild} {AppInfo.VersionString}\n{AppResources.AppStoreLatestVersion} {(BindingContext as SettingsViewModel)?.AppVersionLatestAvailable}";
         }
 
         private void StartOnMapSwitch_Toggled(object sender, ToggledEventArgs e)
