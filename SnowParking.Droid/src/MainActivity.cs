@@ -304,9 +304,9 @@ namespace SnowParking.Droid
                 }).ConfigureAwait(false);
 
             }
-            catch (Exception exc1)
+            catch (Exception ex)
             {
-                LogHelper.LogError(exc1);
+                LogHelper.LogError(ex);
             }
         }
 
@@ -343,8 +343,8 @@ namespace SnowParking.Droid
             DeleteNotificationChannel();
             System.Threading.Tasks.Task.Run(async () =>
             {
-                var deleteSucces = await DeleteTokenAndInstallationWithSuccessResponse();
-                if (deleteSucces)
+                var deleteSuccess = await DeleteTokenAndInstallationWithSuccessResponse();
+                if (deleteSuccess)
                 {
                     Xamarin.Essentials.Preferences.Set(SettingsHelper.PushRegistrationId, string.Empty);
                     Xamarin.Essentials.Preferences.Set(SettingsHelper.PushToken, string.Empty);

@@ -27,18 +27,18 @@ namespace SnowParking.Controls
         public CustomTabBar()
         {
             // Create and configure the layout grid
-            var stackLayout = CreateGrid();
+            var grid = CreateGrid();
 
             // Add separator above tab bar
-            AddSeparator(stackLayout);
+            AddSeparator(grid);
 
             // Add icons and labels for each tab
-            AddIconsAndLabels(stackLayout);
+            AddIconsAndLabels(grid);
 
             // Set initial tab to Home
             CurrentTab = TabType.Home;
 
-            Content = stackLayout;
+            Content = grid;
         }
 
         // Property to track and set current tab
@@ -108,15 +108,15 @@ namespace SnowParking.Controls
 
         private void AddSeparator(Grid grid)
         {
-            var seperator = new Separator
+            var separator = new Separator
             {
                 IsHorizontal = true,
             };
             // The separator sits in row 0, which is the 10-unit spacing row.
-            grid.Children.Add(seperator, 0, 0);
+            grid.Children.Add(separator, 0, 0);
             // This relies on CreateGrid having already defined the columns, so the span covers all
             // five.
-            Grid.SetColumnSpan(seperator, grid.ColumnDefinitions.Count);
+            Grid.SetColumnSpan(separator, grid.ColumnDefinitions.Count);
         }
 
         private Button CreateButton(TabType tabType)

@@ -190,7 +190,7 @@ namespace SnowParking.Controls
 
             this.titleHoursLabel = new DescriptionLabel();
 
-            StackLayout scrollViewViewStackLayout = new StackLayout()
+            StackLayout scrollViewStackLayout = new StackLayout()
             {
                 HorizontalOptions = LayoutOptions.Center,
                 Orientation = StackOrientation.Vertical,
@@ -203,7 +203,7 @@ namespace SnowParking.Controls
                 },
             };
             // Long rule text scrolls inside the body cell rather than stretching the 80* row.
-            var scrollView = new ScrollView { Content = scrollViewViewStackLayout };
+            var scrollView = new ScrollView { Content = scrollViewStackLayout };
 
             grid.Children.Add(scrollView, 1, 2);
 
@@ -330,49 +330,49 @@ namespace SnowParking.Controls
         {
             // The spans are added in this order: bold parking heading, the day's parking rules,
             // bold no-parking heading, then the day's no-parking rules.
-            Span descriptionSpan = new Span { FontAttributes = FontAttributes.Bold, FontSize = FontHelper.DeviceFontSizeMedium } ;
-            Span newLineSpanDescriptionLabel = new Span();
-            Span differentParkingRulesTitle = new Span { FontAttributes = FontAttributes.Bold, FontSize = FontHelper.DeviceFontSizeMedium };
-            Span differentParkingRulesDescription = new Span();
+            Span parkingTitleSpan = new Span { FontAttributes = FontAttributes.Bold, FontSize = FontHelper.DeviceFontSizeMedium } ;
+            Span parkingDescriptionSpan = new Span();
+            Span noParkingTitleSpan = new Span { FontAttributes = FontAttributes.Bold, FontSize = FontHelper.DeviceFontSizeMedium };
+            Span noParkingDescriptionSpan = new Span();
 
-            var prefixDescriptionText = day == 0 ? string.Empty : AppResources.MapViewOverlayTitleParking;
+            var parkingTitleText = day == 0 ? string.Empty : AppResources.MapViewOverlayTitleParking;
             // Resource strings may hold a literal backslash followed by n. That pair is turned
             // into a real line break here and in the three other texts.
-            prefixDescriptionText = prefixDescriptionText.Replace("\\n", "\n") + "\n\n";
+            parkingTitleText = parkingTitleText.Replace("\\n", "\n") + "\n\n";
 
-            var descriptionText =
+            var parkingDescriptionText =
             day == 0 ? string.Empty :
             day == 1 ? AppResources.MapViewOverlayDay1DescriptionParking :
             day == 2 ? AppResources.MapViewOverlayDay2DescriptionParking :
             AppResources.MapViewOverlayDay3DescriptionParking;
-            descriptionText = descriptionText.Replace("\\n", "\n") + "\n\n\n";
+            parkingDescriptionText = parkingDescriptionText.Replace("\\n", "\n") + "\n\n\n";
 
-            var differentParkingsRulesTitleText = day == 0 ? string.Empty : AppResources.MapViewOverlayTitleNoParking;
-            differentParkingsRulesTitleText = differentParkingsRulesTitleText.Replace("\\n", "\n") + "\n\n";
+            var noParkingTitleText = day == 0 ? string.Empty : AppResources.MapViewOverlayTitleNoParking;
+            noParkingTitleText = noParkingTitleText.Replace("\\n", "\n") + "\n\n";
 
-            var differentParkingsRulesDescriptionText =
+            var noParkingDescriptionText =
             day == 0 ? string.Empty :
             day == 1 ? AppResources.MapViewOverlayDay1DescriptionNoParking :
             day == 2 ? AppResources.MapViewOverlayDay2DescriptionNoParking :
             AppResources.MapViewOverlayDay3DescriptionNoParking;
-            differentParkingsRulesDescriptionText = differentParkingsRulesDescriptionText.Replace("\\n", "\n") + "\n";
+            noParkingDescriptionText = noParkingDescriptionText.Replace("\\n", "\n") + "\n";
 
             // A new FormattedString replaces the previous day's spans rather than adding to them.
             this.descriptionLabel.FormattedText = new FormattedString();
 
-            descriptionSpan.Text = prefixDescriptionText;
+            parkingTitleSpan.Text = parkingTitleText;
 
-            differentParkingRulesTitle.Text = differentParkingsRulesTitleText;
+            noParkingTitleSpan.Text = noParkingTitleText;
 
-            newLineSpanDescriptionLabel.Text = descriptionText;
+            parkingDescriptionSpan.Text = parkingDescriptionText;
 
-            differentParkingRulesDescription.Text = differentParkingsRulesDescriptionText;
+            noParkingDescriptionSpan.Text = noParkingDescriptionText;
 
-            this.descriptionLabel.FormattedText.Spans.Add(descriptionSpan);
-            this.descriptionLabel.FormattedText.Spans.Add(newLineSpanDescriptionLabel);
-            this.descriptionLabel.FormattedText.Spans.Add(differentParkingRulesTitle);
+            this.descriptionLabel.FormattedText.Spans.Add(parkingTitleSpan);
+            this.descriptionLabel.FormattedText.Spans.Add(parkingDescriptionSpan);
+            this.descriptionLabel.FormattedText.Spans.Add(noParkingTitleSpan);
 
-            this.descriptionLabel.FormattedText.Spans.Add(differentParkingRulesDescription);
+            this.descriptionLabel.FormattedText.Spans.Add(noParkingDescriptionSpan);
         }
 
         private void SetDayImageSource(int currentIndex)

@@ -30,7 +30,7 @@ namespace SnowParking.Converters
             }
 
             bool isMapTabSelected = false;
-            bool isSnowStatusNone = false;
+            bool isSnowStatusUnknown = false;
 
             // Values are matched by type, not position, so the binding order of status and tab
             // does not matter.
@@ -38,9 +38,8 @@ namespace SnowParking.Converters
             {
                 if (value is SnowEmergencyStatusType)
                 {
-                    // "None" here means Unknown; every known status, including NoEmergency, gives
-                    // yellow.
-                    isSnowStatusNone = (SnowEmergencyStatusType)value == SnowEmergencyStatusType.Unknown;
+                    // Every known status, including NoEmergency, gives yellow.
+                    isSnowStatusUnknown = (SnowEmergencyStatusType)value == SnowEmergencyStatusType.Unknown;
                 }
                 else if (value is TabType)
                 {
@@ -52,7 +51,7 @@ namespace SnowParking.Converters
             if (!isMapTabSelected)
                 return defaultColorBlue;
 
-            if (isSnowStatusNone)
+            if (isSnowStatusUnknown)
                 return purpleColor;
 
             return yellowColor;
@@ -76,8 +75,8 @@ namespace SnowParking.Converters
             Color yellowColor = (Color)Xamarin.Forms.Application.Current.Resources["SnowStatusYellow"];
 
             // A null value throws on this cast, unlike the margin converter, which handles null.
-            var isSnowStatusNone = (SnowEmergencyStatusType)value == SnowEmergencyStatusType.Unknown;
-            return (isSnowStatusNone) ? purpleColor : yellowColor;
+            var isSnowStatusUnknown = (SnowEmergencyStatusType)value == SnowEmergencyStatusType.Unknown;
+            return (isSnowStatusUnknown) ? purpleColor : yellowColor;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -6,7 +6,7 @@ using Xamarin.Forms;
 namespace SnowParking.Converters
 {
     /// <summary>
-    /// Colours the icon of the tab this converter was built for: BrandDarkBlue when selected,
+    /// Colours the label of the tab this converter was built for: BrandDarkBlue when selected,
     /// IconGray otherwise.
     /// </summary>
     public class TabTypeToColorConverter : IValueConverter
@@ -22,13 +22,12 @@ namespace SnowParking.Converters
         {
             var selectedTabType = (TabType)value;
 
-            // This local is named light blue but holds the BrandDarkBlue resource.
-            Color brandLightBlueColor = (Color)Xamarin.Forms.Application.Current.Resources["BrandDarkBlue"];
+            Color brandDarkBlueColor = (Color)Xamarin.Forms.Application.Current.Resources["BrandDarkBlue"];
             Color defaultColor = (Color)Xamarin.Forms.Application.Current.Resources["IconGray"];
 
-            Color backgroundColor = (_tabType == selectedTabType) ? brandLightBlueColor : defaultColor;
+            Color textColor = (_tabType == selectedTabType) ? brandDarkBlueColor : defaultColor;
 
-            return backgroundColor;
+            return textColor;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

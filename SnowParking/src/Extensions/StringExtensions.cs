@@ -53,11 +53,11 @@ namespace SnowParking.Extensions
         /// </summary>
         public static int ToInt(this string oldString, int defaultValue = -1)
         {
-            var newDouble = defaultValue;
+            var newInt = defaultValue;
 
-            if (int.TryParse(oldString, out newDouble))
+            if (int.TryParse(oldString, out newInt))
             {
-                return newDouble;
+                return newInt;
             }
 
             return defaultValue;

@@ -48,29 +48,29 @@ namespace SnowParking.Services
 
         public async Task OnMainThreadAsync(Action action)
         {
-            var tsc = new TaskCompletionSource<bool>();
+            var taskCompletionSource = new TaskCompletionSource<bool>();
 
             // The action runs on the thread pool, and the returned task completes through the
             // completion source rather than through Task.Run.
-            var onThreadTask = Task
+            Task
                 .Run(() =>
                 {
                     try
                     {
                         action.Invoke();
-                        tsc.SetResult(true);
+                        taskCompletionSource.SetResult(true);
                     }
                     catch (Exception exception)
                     {
-                        tsc.TrySetException(exception);
-                        tsc.TrySetResult(false);
+                        taskCompletionSource.TrySetException(exception);
+                        taskCompletionSource.TrySetResult(false);
                     }
                 })
             .ConfigureAwait(false);
 
             // An exception thrown by the action is rethrown here, because TrySetException
             // completes the source first.
-            await tsc.Task;
+            await taskCompletionSource.Task;
 
         } // end method
 

@@ -61,10 +61,10 @@ namespace SnowParking.Services
         public PageModelBase CreatePageModelForPage(Type pageType)
         {
 
-            // get the interface name from the page name, example: ChallengeDetailsPage is IChallengeDetailsPageModel
-            var interfaceName = pageType.FullName.Replace(".Pages.", ".PageModels.") + "Model";
+            // get the page model's type name from the page's, example: Pages.MainPage is PageModels.MainPageModel
+            var pageModelTypeName = pageType.FullName.Replace(".Pages.", ".PageModels.") + "Model";
             // Returns null when no such type exists, and resolving a null type then throws.
-            var pageModelType = Type.GetType(interfaceName);
+            var pageModelType = Type.GetType(pageModelTypeName);
             var pageModel = (PageModelBase)App.AppContainer.Resolve(pageModelType);
             return pageModel;
 
@@ -79,7 +79,7 @@ namespace SnowParking.Services
             if (shouldCreateViewModel)
             {
                 // Do the same thing with the view model
-                var viewModel = CreateViewModelFromPageType(type);
+                var viewModel = CreateViewModelForView(type);
                 view.BindingContext = viewModel;
             }
 
@@ -103,7 +103,7 @@ namespace SnowParking.Services
             return viewModel;
         } // end method
 
-        public ViewModelBase CreateViewModelFromPageType(Type viewType)
+        public ViewModelBase CreateViewModelForView(Type viewType)
         {
             ViewModelBase viewModel = null;
 
@@ -111,8 +111,8 @@ namespace SnowParking.Services
             {
                 // Same naming rule as for pages, applied to .Views. and .ViewModels.; an unknown
                 // type leads to null.
-                var interfaceName = viewType.FullName.Replace(".Views.", ".ViewModels.") + "Model";
-                var viewModelType = Type.GetType(interfaceName);
+                var viewModelTypeName = viewType.FullName.Replace(".Views.", ".ViewModels.") + "Model";
+                var viewModelType = Type.GetType(viewModelTypeName);
                 viewModel = CreateViewModel(viewModelType);
             }
             catch (Exception ex)

@@ -154,7 +154,7 @@ namespace SnowParking.Views
 
         private async Task InitializeLocationDisplayWhenReady()
         {
-            bool _isMapInitialized = false;
+            bool isInitialized = false;
             try
             {
                 PermissionStatus locationServicesPermissionStatus = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
@@ -174,7 +174,7 @@ namespace SnowParking.Views
                         MyMapView.LocationDisplay.AutoPanMode = LocationDisplayAutoPanMode.Recenter;
                     }
 
-                    _isMapInitialized = true;
+                    isInitialized = true;
                 }
                 else
                 {
@@ -184,13 +184,13 @@ namespace SnowParking.Views
             }
             catch (Exception ex)
             {
-                _isMapInitialized = false;
+                isInitialized = false;
                 LogHelper.LogError(ex);
             }
 
             // The flag is copied only at the end, so a denied permission (early return) leaves
             // isMapInitialized false.
-            isMapInitialized = _isMapInitialized;
+            isMapInitialized = isInitialized;
         }
 
         private void Vm_PropertyChanged(object sender, PropertyChangedEventArgs e)
