@@ -64,7 +64,6 @@ namespace SnowParking
             // Both MessagePubSubService and MainPage resolve from the container, so they have to
             // come after RegisterIOCItems.
             MessagePubSubService = (IMessagePubSubService)AppContainer.GetService(typeof(IMessagePubSubService));
-            var navService = (INavService)AppContainer.GetService(typeof(INavService));
 
             // Define the startup page for app
             if (MainPage == null)

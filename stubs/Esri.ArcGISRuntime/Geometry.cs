@@ -111,16 +111,6 @@ namespace Esri.ArcGISRuntime.Geometry
             return a.XMin <= b.XMax && b.XMin <= a.XMax && a.YMin <= b.YMax && b.YMin <= a.YMax;
         }
 
-        /// <summary>
-        /// True when the second geometry lies wholly inside the first.
-        /// </summary>
-        public static bool Contains(Geometry container, Geometry within)
-        {
-            var a = Check(container, within);
-            var b = within.Extent;
-            return a.XMin <= b.XMin && b.XMax <= a.XMax && a.YMin <= b.YMin && b.YMax <= a.YMax;
-        }
-
         internal static MapPoint ToWebMercator(double latitude, double longitude)
         {
             const double radius = 6378137;

@@ -68,7 +68,7 @@ namespace SnowParking.Controls
                 // App.AppContainer must be ready before the first tab change. A null result is not
                 // cached, so it is looked up again on the next access.
                 if (_messagePubSubService == null)
-                    _messagePubSubService = (IMessagePubSubService)((IServiceProvider)App.AppContainer).GetService(typeof(IMessagePubSubService));
+                    _messagePubSubService = (IMessagePubSubService)App.AppContainer.GetService(typeof(IMessagePubSubService));
                 return _messagePubSubService;
             }
         }
@@ -161,7 +161,7 @@ namespace SnowParking.Controls
                 Padding = 0,
                 Margin = 0,
                 HeightRequest = TabBarHeight,
-                ColumnSpacing = 10,
+                ColumnSpacing = TabBarItemSpacing,
                 RowDefinitions =
                 {
                     new RowDefinition { Height = new GridLength(TabBarItemSpacing, GridUnitType.Absolute) },

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using XForms = Xamarin.Forms;
-using XamarinForm = Xamarin.Forms;
 
 namespace SnowParking.Controls
 {
@@ -14,13 +12,13 @@ namespace SnowParking.Controls
     /// white pill that slides under the chosen one. The grid is built once, on the first non-empty
     /// SegmentsList.
     /// </summary>
-    public class SegmentControl : XamarinForm.ContentView
+    public class SegmentControl : ContentView
     {
         // Constants
         public const int SegmentControlMargin = 10;
         public const int SelectedSegmentBackgroundMargin = 3;
 
-        private XamarinForm.Button selectedSegmentBackground;
+        private Button selectedSegmentBackground;
         private int selectedSegment;
         private List<string> segmentsList = new List<string>();
 
@@ -50,7 +48,7 @@ namespace SnowParking.Controls
             }
         }
 
-        public XForms.Command SetSelectedSegmentCommand { get; set; }
+        public Command SetSelectedSegmentCommand { get; set; }
 
         public int SelectedSegment
         {
@@ -64,7 +62,7 @@ namespace SnowParking.Controls
                     SetValue(SelectedSegmentProperty, value);
                     OnPropertyChanged(nameof(SelectedSegment));
                     // The slide runs on the main thread because TranslateTo animates a view.
-                    XamarinForm.Device.BeginInvokeOnMainThread(async () => await AnimateToCurrentSegment());
+                    Device.BeginInvokeOnMainThread(async () => await AnimateToCurrentSegment());
                 }
             }
         }
@@ -84,11 +82,11 @@ namespace SnowParking.Controls
 
         public event EventHandler<int> SelectedSegmentChanged;
 
-        private void AddBackground(XamarinForm.Grid grid)
+        private void AddBackground(Grid grid)
         {
             var color = (Color)App.Current.Resources["SegmentControlBackgroundGray"];
 
-            var backgroundButton = new XamarinForm.Button
+            var backgroundButton = new Button
             {
                 HeightRequest = 36,
                 CornerRadius = 6,
@@ -104,7 +102,7 @@ namespace SnowParking.Controls
             Grid.SetColumnSpan(backgroundButton, grid.ColumnDefinitions.Count);
         }
 
-        private void AddSegmentButtons(XamarinForm.Grid grid)
+        private void AddSegmentButtons(Grid grid)
         {
             var column = 1;
             foreach (var segment in SegmentsList)
@@ -117,11 +115,11 @@ namespace SnowParking.Controls
             }
         }
 
-        private void AddSelectedSegmentButton(XamarinForm.Grid grid)
+        private void AddSelectedSegmentButton(Grid grid)
         {
             // Added before the segment buttons so it is drawn beneath them and their text stays
             // visible over it.
-            selectedSegmentBackground = new XamarinForm.Button
+            selectedSegmentBackground = new Button
             {
                 HeightRequest = 30,
                 CornerRadius = 6,
@@ -138,7 +136,7 @@ namespace SnowParking.Controls
             Grid.SetColumnSpan(selectedSegmentBackground, grid.ColumnDefinitions.Count - 2);
             // Deferred so the initial selection is shown once the view exists, without an
             // animation racing the grid assignment.
-            XamarinForm.Device.BeginInvokeOnMainThread(async () => await AnimateToCurrentSegment());
+            Device.BeginInvokeOnMainThread(async () => await AnimateToCurrentSegment());
         }
 
         private async Task AnimateToCurrentSegment()
@@ -155,16 +153,16 @@ namespace SnowParking.Controls
             // Offset from the first segment plus the inset. Example: segment 2 at width 118.33
             // gives 2 * 118.33 + 3 = 239.67.
             double translationXValue = (selectedSegment * SegmentControlColumnWidth) + SelectedSegmentBackgroundMargin;
-            bool result = await selectedSegmentBackground.TranslateTo(translationXValue, 0, 250);
+            await selectedSegmentBackground.TranslateTo(translationXValue, 0, 250);
         }
 
         private Button CreateButton(string buttonText, int index)
         {
-            var button = new XamarinForm.Button
+            var button = new Button
             {
                 Text = buttonText,
                 TextColor = (Color)App.Current.Resources["BrandDarkBlue"],
-                FontAttributes = XForms.FontAttributes.Bold,
+                FontAttributes = FontAttributes.Bold,
                 BackgroundColor = Color.Transparent,
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center,
@@ -178,7 +176,7 @@ namespace SnowParking.Controls
             return button;
         }
 
-        private XForms.Grid CreateGrid()
+        private Grid CreateGrid()
         {
             var grid = new Grid
             {
@@ -249,7 +247,7 @@ namespace SnowParking.Controls
             }
             else
             {
-                XamarinForm.Device.BeginInvokeOnMainThread(async () => await AnimateToCurrentSegment());
+                Device.BeginInvokeOnMainThread(async () => await AnimateToCurrentSegment());
             }
         }
     }

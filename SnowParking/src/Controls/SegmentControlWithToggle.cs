@@ -86,7 +86,7 @@ namespace SnowParking.Controls
             nameof(SelectedSegment),
             typeof(int),
             typeof(SegmentControlWithToggle),
-            defaultValue: -1,
+            defaultValue: DefaultSelectedSegment,
             defaultBindingMode: BindingMode.TwoWay,
             propertyChanged: (bindable, oldValue, newValue) => ((SegmentControlWithToggle)bindable).SelectedSegment = (int)newValue);
 
@@ -163,17 +163,16 @@ namespace SnowParking.Controls
             if (selectedSegmentBackground == null)
                 return;
 
-            int selectedSegmentBackgroundMargin = 3;
             // Empty list or -1 means nothing is selected: the pill is hidden and parked at the
             // inset.
             if (SegmentsList.NullOrEmpty() || SelectedSegment == DefaultSelectedSegment)
             {
                 selectedSegmentBackground.Opacity = 0;
-                selectedSegmentBackground.TranslationX = selectedSegmentBackgroundMargin;
+                selectedSegmentBackground.TranslationX = SelectedSegmentBackgroundMargin;
             }
             else if (selectedSegmentBackground.Opacity == 0)
             {
-                var translationXValue = (this.selectedSegment * SegmentControlColumnWidth) + 3;
+                var translationXValue = (this.selectedSegment * SegmentControlColumnWidth) + SelectedSegmentBackgroundMargin;
                 selectedSegmentBackground.TranslationX = translationXValue;
                 selectedSegmentBackground.Opacity = 1;
             }
@@ -187,7 +186,7 @@ namespace SnowParking.Controls
         private async Task AnimateToCurrentSegment()
         {
             double translationXValue = (selectedSegment * SegmentControlColumnWidth) + SelectedSegmentBackgroundMargin;
-            bool result = await selectedSegmentBackground.TranslateTo(translationXValue, 0, 250);
+            await selectedSegmentBackground.TranslateTo(translationXValue, 0, 250);
         }
 
         private Button CreateButton(string buttonText, int index)
@@ -246,10 +245,9 @@ namespace SnowParking.Controls
             this.isUpdatingSelectedSegment = true;
             try
             {
-                const int defaultSelectedSegmentApi = -1;
                 // Tapping the current segment requests deselection.
                 if (SelectedSegment == newSelectedSegment)
-                    newSelectedSegment = defaultSelectedSegmentApi;
+                    newSelectedSegment = DefaultSelectedSegment;
 
                 // This method does not set SelectedSegment; the handler or binding must send the
                 // value back, or the pill will not move.

@@ -570,19 +570,19 @@ namespace SnowParking.PageModels
                 this.HideFullScreenSnowStatusCommand.Execute(null);
             });
 
-            this.GoToUrlCommand = new Command(new Action<object>((obj) => UrlHelper.GoToUrl(obj.ToString())));
+            this.GoToUrlCommand = new Command((obj) => UrlHelper.GoToUrl(obj.ToString()));
 
             // Hide and show are posted to the main thread because they may be run from non-UI
             // callers.
-            this.HideFullScreenSnowStatusCommand = new Command(new Action(() => Xamarin.Forms.Device.BeginInvokeOnMainThread(() => this.IsSnowStatusFullScreen = false)));
+            this.HideFullScreenSnowStatusCommand = new Command(() => Xamarin.Forms.Device.BeginInvokeOnMainThread(() => this.IsSnowStatusFullScreen = false));
 
-            this.HideOverlayViewCommand = new Command(new Action(() => Xamarin.Forms.Device.BeginInvokeOnMainThread(() => this.ClearPushNotificationInfo())));
+            this.HideOverlayViewCommand = new Command(() => Xamarin.Forms.Device.BeginInvokeOnMainThread(() => this.ClearPushNotificationInfo()));
 
             this.OnAppearingCommand = new Command(() => this.OnAppearing());
 
             this.OnDisappearingCommand = new Command(() => this.OnDisappearing());
 
-            this.ShowFullScreenSnowStatusCommand = new Command(new Action(() => Xamarin.Forms.Device.BeginInvokeOnMainThread(() => this.IsSnowStatusFullScreen = true)));
+            this.ShowFullScreenSnowStatusCommand = new Command(() => Xamarin.Forms.Device.BeginInvokeOnMainThread(() => this.IsSnowStatusFullScreen = true));
         }
 
         private void InitCurrentTab()

@@ -67,7 +67,7 @@ namespace SnowParking.PageModels
         {
             // Swaps in an empty handler rather than null, so later raises still run but reach no
             // old subscriber.
-            this.PropertyChanged = new System.ComponentModel.PropertyChangedEventHandler((a, b) => { });
+            this.PropertyChanged = (a, b) => { };
         }
 
         public T GetPropertyValue<T>(string name)

@@ -70,7 +70,7 @@ namespace SnowParking.Pages
             // emergency status, so it needs a MultiBinding rather than a single binding.
             var safeAreaTopBackgroundCoverView = new BoxView
             {
-                BindingContext = (MainPageModel)BindingContext,
+                BindingContext = BindingContext,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand
             };

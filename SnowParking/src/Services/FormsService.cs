@@ -22,16 +22,12 @@ namespace SnowParking.Services
         /// </summary>
         public async Task<string> GetLatestAppStoreVersion()
         {
-            var version = await CrossLatestVersion.Current.GetLatestVersionNumber();
-
-            return version;
+            return await CrossLatestVersion.Current.GetLatestVersionNumber();
         }
 
         public async Task<bool> GetIsUsingLatestVersion()
         {
-            var version = await CrossLatestVersion.Current.IsUsingLatestVersion();
-
-            return version;
+            return await CrossLatestVersion.Current.IsUsingLatestVersion();
         }
 
         public async Task GoToLatestVersionInAppStore()

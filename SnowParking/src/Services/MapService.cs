@@ -218,8 +218,6 @@ namespace SnowParking.Services
                 if (!await InitializeGeocoder()) return null;
             }
 
-            var pointIsInZalreren = GeometryEngine.Contains(InitialLocationEnvelope, mapPoint);
-
             var results = await _geocoder.ReverseGeocodeAsync(mapPoint);
             return results;
         }

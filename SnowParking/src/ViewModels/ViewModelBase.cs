@@ -61,7 +61,7 @@ namespace SnowParking.ViewModels
             var config = new ToastConfig(message)
             {
                 Duration = TimeSpan.FromMilliseconds(durationInMS),
-                BackgroundColor = (System.Drawing.Color)(Xamarin.Forms.Color)Application.Current.Resources["BrandDarkBlue"],
+                BackgroundColor = (Xamarin.Forms.Color)Application.Current.Resources["BrandDarkBlue"],
                 MessageTextColor = System.Drawing.Color.White,
                 Position = ToastPosition.Bottom
             };

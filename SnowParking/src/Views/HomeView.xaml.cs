@@ -25,8 +25,6 @@ namespace SnowParking.Views
                 return;
             }
 
-            var viewModel = BindingContext as HomeViewModel;
-
             goToMapButton.SetBinding(Button.CommandProperty, nameof(HomeViewModel.GoToMapCommand));
 
             // Raise each label stack above its white backing button, then the transparent tap
